@@ -74,21 +74,17 @@ namespace LanroMex
                 UpdateProgressCallback.Invoke(0, "获取线上版本信息");
                 using (var client = new WebClient())
                 {
-                    client.DownloadStringCompleted += (sender, e) =>
+                    serverZipFileName = client.DownloadString(new Uri(CND_VERSION_FILE + "?time=" + GetTimeStamp()));
+                    serverZipFileName = serverZipFileName.TrimEnd(new[] { '\r', '\n', ' ' });
+                    if (!string.IsNullOrEmpty(serverZipFileName))
                     {
-                        serverZipFileName = e.Result;
-                        serverZipFileName = serverZipFileName.TrimEnd(new[] { '\r', '\n', ' ' });
-                        if (!string.IsNullOrEmpty(serverZipFileName))
-                        {
-                            UpdateProgressCallback.Invoke(0, "检查更新");
-                            WaitForSeconds(1000, CheckingRootDirectory);
-                        }
-                        else
-                        {
-                            throw (new Exception());
-                        }
-                    };
-                    client.DownloadStringAsync(new Uri(CND_VERSION_FILE + "?time=" + GetTimeStamp()));
+                        UpdateProgressCallback.Invoke(0, "检查更新");
+                        WaitForSeconds(1000, CheckingRootDirectory);
+                    }
+                    else
+                    {
+                        throw (new Exception());
+                    }
                 }
             } 
             catch(Exception ex) 
