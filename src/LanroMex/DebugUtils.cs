@@ -33,12 +33,19 @@ namespace LanroMex
                         return;
                     }
 
-                    HttpWebResponse response = req.EndGetResponse(result) as HttpWebResponse;
-                    if (response != null)
+                    try
                     {
-                        var statusCode = response.StatusCode;
+                        HttpWebResponse response = req.EndGetResponse(result) as HttpWebResponse;
+                        if (response != null)
+                        {
+                            var statusCode = response.StatusCode;
+                        }
+                        response?.Close();
                     }
-                    response?.Close();
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine(ex);
+                    }
                 }, request);
             }
             catch (Exception ex)

@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -32,6 +34,28 @@ namespace LanroMex.Tests
                     Assert.Equal("{\"msg\":\"出错了\"}", reader.ReadToEnd());
                 }
                 received.Result.Response.Close();
+
+                // A refused report is written to the error output, on the response's thread, and the program goes on.
+                TextWriter console = Console.Error;
+                StringWriter errors = new StringWriter();
+                Console.SetError(TextWriter.Synchronized(errors));
+                try
+                {
+                    received = listener.GetContextAsync();
+                    DebugUtils.RequestHttpPostAsync("http://127.0.0.1:" + port + "/report", "{}");
+                    Assert.True(received.Wait(5000));
+                    received.Result.Response.StatusCode = 500;
+                    received.Result.Response.Close();
+                    for (int i = 0; i < 50 && !errors.ToString().Contains("500"); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Assert.Contains("500", errors.ToString());
+                }
+                finally
+                {
+                    Console.SetError(console);
+                }
             }
         }
     }
