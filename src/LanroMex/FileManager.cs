@@ -125,6 +125,12 @@ namespace LanroMex
                         };
                         client.DownloadFileCompleted += (sender, e) =>
                         {
+                            if (e.Error != null)
+                            {
+                                System.Windows.MessageBox.Show("资源下载出错了");
+                                UpdateProgressCallback.Invoke(0, "资源下载出错了");
+                                return;
+                            }
                             UpdateProgressCallback.Invoke(0, "开始解压文件");
                             // 资源下载完成 解压
                             if (ExtractZipFile(fullServerZipFileName))
