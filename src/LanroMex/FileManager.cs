@@ -27,12 +27,12 @@ namespace LanroMex
         /// </summary>
         private static readonly string GAME_LAUNCH_PATH = System.IO.Path.Combine(GAME_PATH, "client.exe");
 
-        private static readonly string CND = "http://cdn.example/resource/zpk/poerpatch/ResourceListBaseVersion/Client/";
+        private static readonly string CDN = "http://cdn.example/resource/zpk/poerpatch/ResourceListBaseVersion/Client/";
 
         /// <summary>
         /// cdn version地址
         /// </summary>
-        private static readonly string CND_VERSION_FILE = CND + "shunWangVersion.txt";
+        private static readonly string CDN_VERSION_FILE = CDN + "shunWangVersion.txt";
 
         /// <summary>
         /// 服务器版本信息
@@ -74,7 +74,7 @@ namespace LanroMex
                 UpdateProgressCallback.Invoke(0, "获取线上版本信息");
                 using (var client = new WebClient())
                 {
-                    serverZipFileName = client.DownloadString(new Uri(CND_VERSION_FILE + "?time=" + GetTimeStamp()));
+                    serverZipFileName = client.DownloadString(new Uri(CDN_VERSION_FILE + "?time=" + GetTimeStamp()));
                     serverZipFileName = serverZipFileName.TrimEnd(new[] { '\r', '\n', ' ' });
                     if (!string.IsNullOrEmpty(serverZipFileName))
                     {
@@ -147,7 +147,7 @@ namespace LanroMex
                                 UpdateProgressCallback = null;
                             }
                         };
-                        client.DownloadFileAsync(new Uri(CND + fullServerZipFileName + "?time=" + GetTimeStamp()), Path.Combine(ROOT_PATH, fullServerZipFileName));
+                        client.DownloadFileAsync(new Uri(CDN + fullServerZipFileName + "?time=" + GetTimeStamp()), Path.Combine(ROOT_PATH, fullServerZipFileName));
                     }
                 }
                 catch (Exception ex)
