@@ -61,9 +61,9 @@ namespace LanroMex
             thread.Start();
         }
 
-        private static void WaitForSeconds(int time, Action callback)
-		{
-			System.Threading.Thread.Sleep(time);
+        private static void WaitForMilliseconds(int milliseconds, Action callback)
+        {
+            System.Threading.Thread.Sleep(milliseconds);
             callback.Invoke();
         }
         
@@ -79,11 +79,11 @@ namespace LanroMex
                     if (!string.IsNullOrEmpty(serverZipFileName))
                     {
                         UpdateProgressCallback.Invoke(0, "检查更新");
-                        WaitForSeconds(1000, CheckingRootDirectory);
+                        WaitForMilliseconds(1000, CheckingRootDirectory);
                     }
                     else
                     {
-                        throw (new Exception());
+                        throw new Exception();
                     }
                 }
             } 
@@ -95,7 +95,7 @@ namespace LanroMex
 
         private static void CheckingRootDirectory()
         {
-            if (!Directory.Exists(ROOT_PATH) && !Directory.Exists(ROOT_PATH))
+            if (!Directory.Exists(ROOT_PATH))
             {
                 Directory.CreateDirectory(ROOT_PATH);
             }
