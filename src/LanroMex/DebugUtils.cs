@@ -36,10 +36,6 @@ namespace LanroMex
                     try
                     {
                         HttpWebResponse response = req.EndGetResponse(result) as HttpWebResponse;
-                        if (response != null)
-                        {
-                            var statusCode = response.StatusCode;
-                        }
                         response?.Close();
                     }
                     catch (Exception ex)
