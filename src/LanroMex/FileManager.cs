@@ -15,17 +15,17 @@ namespace LanroMex
         /// <summary>
         /// game版本信息
         /// </summary>
-        private static readonly string LOCAL_VERSION_FILE = System.IO.Path.Combine(ROOT_PATH, "version");
+        private static readonly string LOCAL_VERSION_FILE = Path.Combine(ROOT_PATH, "version");
 
         /// <summary>
         /// 游戏路径
         /// </summary>
-        private static readonly string GAME_PATH = System.IO.Path.Combine(ROOT_PATH, "game");
+        private static readonly string GAME_PATH = Path.Combine(ROOT_PATH, "game");
 
         /// <summary>
         /// 游戏exe路径
         /// </summary>
-        private static readonly string GAME_LAUNCH_PATH = System.IO.Path.Combine(GAME_PATH, "client.exe");
+        private static readonly string GAME_LAUNCH_PATH = Path.Combine(GAME_PATH, "client.exe");
 
         private static readonly string CDN = "http://cdn.example/resource/zpk/poerpatch/ResourceListBaseVersion/Client/";
 
@@ -168,9 +168,9 @@ namespace LanroMex
         private static bool CheckingGameFileIntegrity()
         {
             return Directory.Exists(GAME_PATH) && 
-                   Directory.Exists(System.IO.Path.Combine(GAME_PATH, "client_Data")) && 
+                   Directory.Exists(Path.Combine(GAME_PATH, "client_Data")) && 
                    File.Exists(GAME_LAUNCH_PATH) &&
-                   File.Exists(System.IO.Path.Combine(GAME_PATH, "UnityPlayer.dll"));
+                   File.Exists(Path.Combine(GAME_PATH, "UnityPlayer.dll"));
         }
 
         private static bool CheckGameDirectoryVersion()
@@ -205,7 +205,7 @@ namespace LanroMex
                 }
                 Console.WriteLine("创建新的game目录");
                 Directory.CreateDirectory(GAME_PATH);
-                var fullpath = System.IO.Path.Combine(ROOT_PATH, fullServerZipFileName);
+                var fullpath = Path.Combine(ROOT_PATH, fullServerZipFileName);
                 Console.WriteLine("开始解压:" + fullpath);
                 using (ZipFile zip = ZipFile.Read(fullpath))
                 {
