@@ -16,10 +16,10 @@ namespace LanroMex
                 LoginDataJson data = new LoginDataJson();
                 loginData = loginData.Replace("{", "");
                 loginData = loginData.Replace("}", "");
-                string[] array = loginData.Split(',');
-                foreach (string arr in array)
+                string[] pairs = loginData.Split(',');
+                foreach (string pair in pairs)
                 {
-                    string[] keyAndValue = arr.Split(':');
+                    string[] keyAndValue = pair.Split(':');
                     if (keyAndValue.Length == 2)
                     {
                         string key = keyAndValue[0].Trim(new[] {'\"', ' '});
